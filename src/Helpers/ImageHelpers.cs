@@ -1,4 +1,3 @@
-using Foundation;
 using Microsoft.Maui.Graphics;
 
 namespace ProjectStoryBinMaker.Helpers;

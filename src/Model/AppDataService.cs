@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
-namespace ProjectStoryBinMaker.Model
+namespace ProjectStoryBinMaker.Services
 {
     /// <summary>
     /// Holds server addresses, secure values keyed by SecureStorageItem name, and a per-app cache

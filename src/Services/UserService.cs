@@ -1,4 +1,3 @@
-using CommunityToolkit.Maui.Core.Extensions;
 using F4P4SignalIRLib;
 using F4P4SignalIRLib.Client;
 using F4P4SignalIRLib.DTOs;

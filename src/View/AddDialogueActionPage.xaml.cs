@@ -1,4 +1,3 @@
-using F4P4StoryLib.ExtentionMethods;
 using F4P4StoryLib.StoryLibExternal;
 using F4P4StoryLib.StoryLibExternal.Action;
 using Microsoft.Maui.Controls.Xaml;

@@ -91,7 +91,7 @@ public class SmartAssetImage : Image
 
             try
             {
-                string url = Helpers.BuildUrl($"/project/files/thumbnail/stream/{vm.Uri}",
+                string url = Utils.Helpers.BuildUrl($"/project/files/thumbnail/stream/{vm.Uri}",
                                                                     new[] { ("Width", $"{width}"), ("Height", $"{height}") });
                 await _AppDataSvc.CacheStreamAsync(cacheFileName, await F4P4Client.DownloadThumbnailStreamAsync(_UserSvc.HttpClient, url, token)).ContinueWith((Task, State) =>
                 {

@@ -1,5 +1,6 @@
 using ProjectStoryBinMaker.Services;
 using ProjectStoryBinMaker.Shells.ViewModels;
+using ProjectStoryBinMaker.View;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using F4P4SignalIRLib;

@@ -39,7 +39,7 @@ namespace ProjectStoryBinMaker.ViewModel
                 var result = await userSvc.RegisterAsync(dto);
                 // Every result other than RegistrationSuccess gets the same generic message and
                 // stays on this page.
-                if(result == RegistrationResult.RegistrationSuccess)
+                if(result == RegistrationResult.Success)
                 {
                     await Application.Current.MainPage.DisplayAlert("Success", "Registration succeeded. You can log in now.", "OK");
                     await Shell.Current.GoToAsync("//Auth/Login");

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ProjectStoryBinMaker.View;
-using ProjectStoryBinMaker.ViewModel.ViewModelShells;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using F4P4StoryLib.StoryLibExternal.Action;
 using F4P4StoryLib.StoryLibExternal.Action.Interfaces;
 using F4P4StoryLib.StoryLibExternal.Action.StoryActions;
-using F4P4StoryLib.StoryLibExternal.Story;
 
 namespace ProjectStoryBinMaker.ViewModel
 {

@@ -1,9 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using Microsoft.Maui.Controls;
 using ProjectStoryBinMaker.ViewModel;
-using ProjectStoryBinMaker.ViewModel.BaseVm;
 using ProjectStoryBinMaker.ViewModel.FileManager;
-using static ProjectStoryBinMaker.ViewModel.AppNavigator;
 
 namespace ProjectStoryBinMaker.View.ProjectPage
 {

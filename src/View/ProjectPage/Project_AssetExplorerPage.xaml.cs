@@ -5,8 +5,6 @@ using Microsoft.Maui.Graphics;
 using ProjectStoryBinMaker.ViewModel;
 using F4P4StoryLib.StoryLibExternal.Asset;
 using CommunityToolkit.Mvvm.Messaging;
-using ProjectStoryBinMaker.Messaging;
-using ProjectStoryBinMaker.ViewModel.SimpleVM;
 using ProjectStoryBinMaker.Utils;
 using Microsoft.Maui.Controls.Shapes;
 using ProjectStoryBinMaker.ViewModel.FileManager;
@@ -17,25 +15,7 @@ namespace ProjectStoryBinMaker.View.ProjectPage;
 
 public partial class Project_AssetExplorerPage : ContentPage
 {
-	public Project_AssetExplorerPage()
-	{
-		InitializeComponent();
-		// The view model is created here, before any size allocation, because CheckScreenSize
-		// casts BindingContext to it.
-		BindingContext = new Project_AssetExplorerPageViewModel();
-	}
-
-	/// <summary>
-	/// Recomputes the grid span on every size allocation, so column count follows window width
-	/// after any resize.
-	/// </summary>
-	protected override void OnSizeAllocated(double width, double height)
-	{
-		base.OnSizeAllocated(width, height);
-        CheckScreenSize();
-    }
-
-    private DeviceOrientation cachedOrientation;
+    private DisplayOrientation cachedOrientation;
     private bool cacheComplete = false;
     private bool gridSwitchFor9 = false;
 
@@ -138,7 +118,7 @@ public partial class Project_AssetExplorerPage : ContentPage
         AssetsCollectionView.SelectionMode = SelectionMode.None;
         AssetsCollectionView.SizeChanged += AssetsCollectionView_SizeChanged;
         AssetsCollectionView.ItemsLayout = assetsLayout;
-        AssetsCollectionView.ItemTemplate = new DataTemplate(new ch { root = this }.LoadDataTemplate);
+        AssetsCollectionView.ItemTemplate = new DataTemplate(typeof(AssetTile));
 
         var assetsBorder = new Border
         {
@@ -319,7 +299,7 @@ public partial class Project_AssetExplorerPage : ContentPage
         Grid.SetRow(pickedFilesView, 1);
         Grid.SetColumnSpan(pickedFilesView, 3);
         pickedFilesView.SetBinding(ItemsView.ItemsSourceProperty, "PickedFiles");
-        pickedFilesView.ItemTemplate = new DataTemplate(new ci { root = this }.LoadDataTemplate);
+        pickedFilesView.ItemTemplate = new DataTemplate(new PickedFileTemplate().LoadDataTemplate);
         uploadGrid.Children.Add(pickedFilesView);
 
         RPTab4 = new Border { IsVisible = false, Content = uploadGrid };

@@ -19,21 +19,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
 using System.Net.Http;
-using ProjectStoryBinMaker.ViewModel.FileManager.AssetSpecifics;
 
 namespace ProjectStoryBinMaker.ViewModel.ProjectPage
 {
-    public enum AssetExplorerRightSidePanelMode
-    {
-        Placeholder,
-        Create,
-        AssetDetails,
-        Upload,
-        Move,
-        Download,
-        Edit,
-        Delete
-    }
     public partial class Project_AssetExplorerPageViewModel : BaseViewModel
     {
         #region FILELD_AND_PROPS&SERVICES
@@ -52,7 +40,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
         [ObservableProperty] private string searchText;
 
         [ObservableProperty] private int assetsGridSpan = 5;
-        ProjectCenter _ProjectCenter => _UserSvc.ProjectCenter;
+        Services.ProjectCenter _ProjectCenter => _UserSvc.ProjectCenter;
         private AppDataService _AppDataSvc;
 
         public Microsoft.Maui.Graphics.Color UploadMenuUploadButtonTextColor
@@ -100,7 +88,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
                 // dropped.
                 if (m.ProjectId == _ProjectCenter.OpenProject?.ProjectID && modificationDir.Equals(CurrentDirectory))
                 {
-                    if(m.MessageType== MessageType.Create)
+                    if(m.MessageType== AssetUpdateMessageType.StoryAssetAdded)
                         AddAssetToCurrentAssetPage(m.AssetInfo);
                     return;
                 }
@@ -285,7 +273,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
                                 ("FileInformation.ContentType", pf.File.ContentType ?? "")
                             };
 
-                            var dataNextRequest = Helpers.BuildUrl(StartUrl, parameters);
+                            var dataNextRequest = Utils.Helpers.BuildUrl(StartUrl, parameters);
 
                             _UserSvc.StartUploadJob(pf.FileName, pf.File.ContentType, dataNextRequest, await pf.File.OpenReadAsync(),"application/octet-stream");
                         }, false);

@@ -10,7 +10,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage;
 public partial class Project_OverviewPageViewModel : BaseViewModel
 {
     UserService userService;
-    private ProjectCenter projectCenter => userService.ProjectCenter;
+    private Services.ProjectCenter projectCenter => userService.ProjectCenter;
 
     public ObservableProjectDto CurrentProject => projectCenter.OpenProject;
 

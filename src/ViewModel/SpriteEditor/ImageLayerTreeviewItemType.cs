@@ -5,6 +5,6 @@ namespace ProjectStoryBinMaker.ViewModel.SpriteEditor;
 /// </summary>
 public enum ImageLayerTreeviewItemType
 {
-    ImageLayer,
+    Image,
     Group
 }

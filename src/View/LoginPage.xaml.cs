@@ -1,0 +1,21 @@
+using ProjectStoryBinMaker.ViewModel;
+
+namespace ProjectStoryBinMaker.View;
+
+public partial class LoginPage : ContentPage
+{
+	LoginPageViewModel _viewModel;
+
+	public LoginPage(LoginPageViewModel viewModel)
+	{
+		InitializeComponent();
+		_viewModel = viewModel;
+		BindingContext = viewModel;
+	}
+
+	protected override async void OnAppearing()
+	{
+		base.OnAppearing();
+		await _viewModel.OnAppearAsync();
+	}
+}
