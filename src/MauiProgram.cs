@@ -15,11 +15,11 @@ public static class MauiProgram
     /// Builds the app and its container. A host with no platform head of its own passes the
     /// services that its platform provides.
     /// </summary>
-    public static MauiApp CreateMauiApp(Action<IServiceCollection>? platformServices = null)
+    public static MauiApp CreateMauiApp(Action<MauiAppBuilder>? platformServices = null)
     {
         var builder = MauiApp.CreateBuilder();
         builder.UseMauiApp<App>();
-        platformServices?.Invoke(builder.Services);
+        platformServices?.Invoke(builder);
 
         builder.Services.AddMemoryCache();
         builder.Services.AddSingleton<ThumbCache>();

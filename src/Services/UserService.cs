@@ -263,6 +263,7 @@ public class UserService
             // untouched.
             if (finalResult.Result == LoginResult.Success)
             {
+                Username = Dto.Username;
                 UpdateAccessToken(finalResult.AccessToken);
                 UpdateRefreshToken(finalResult.RefreshToken);
                 CurrentAccessTokenExpiration = finalResult.AccessTokenExpiration;
@@ -291,6 +292,7 @@ public class UserService
                                 throw new FormatException("Couldn't convert the response from the server.");
             if (finalResult.Result == LoginResult.Success)
             {
+                Username = LoginDto.Username;
                 UpdateAccessToken(finalResult.AccessToken);
                 UpdateRefreshToken(finalResult.RefreshToken);
                 CurrentAccessTokenExpiration = finalResult.AccessTokenExpiration;
