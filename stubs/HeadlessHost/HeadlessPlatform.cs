@@ -35,6 +35,7 @@ public sealed class HeadlessPlatform
         var platform = new HeadlessPlatform();
         if (print is not null) platform.Print = print;
         DispatcherProvider.SetCurrent(new InlineDispatcherProvider());
+        DependencyService.RegisterSingleton<Microsoft.Maui.Controls.Internals.IFontNamedSizeService>(new FontNamedSizes());
         Directory.CreateDirectory(dataDirectory);
 
         platform.MauiApp = MauiProgram.CreateMauiApp(builder =>
@@ -92,7 +93,11 @@ public sealed class HeadlessPlatform
             Attach(page, new HeadlessViewHandler(), context);
             PageShown?.Invoke(page);
             if (page is Shell newShell)
-                newShell.Navigated += (_, _) => ShowPage(newShell, context);
+                newShell.PropertyChanged += (_, e) =>
+                {
+                    if (e.PropertyName is nameof(Shell.CurrentState) or nameof(Shell.CurrentItem))
+                        ShowPage(newShell, context);
+                };
         }
         if (page is Shell shell)
         {

@@ -55,6 +55,21 @@ public class InlineDispatcher : IDispatcher
     }
 }
 
+/// <summary>The platform's named font sizes (FontSize="Large" in XAML), in device-independent units.</summary>
+public class FontNamedSizes : Microsoft.Maui.Controls.Internals.IFontNamedSizeService
+{
+    public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+    {
+        NamedSize.Micro => 10,
+        NamedSize.Small or NamedSize.Caption => 12,
+        NamedSize.Medium or NamedSize.Body => 16,
+        NamedSize.Large or NamedSize.Subtitle => 20,
+        NamedSize.Title => 24,
+        NamedSize.Header => 28,
+        _ => 14,
+    };
+}
+
 /// <summary>Secure storage kept in one file, so a stored session survives a restart.</summary>
 public class FileSecureStorage(string path) : ISecureStorage
 {
