@@ -30,7 +30,7 @@ public partial class ProjectShell : Shell
 
     protected override async void OnAppearing()
     {
-
+        await _viewModel.OnAppearing();
 
     }
 }

@@ -158,5 +158,5 @@ public class ObservableProjectDto : ObservableObject
 
     public ObservableCollection<ObservableProjectUserDto> ProjectUsers { get; }
     public ObservableCollection<ObservableMembershipRequestDto> MembershipRequests { get; }
-    public ObservableCollection<ObservableReleaseDto> Releases { get; }
+    public ObservableCollection<ObservableReleaseDto> Releases { get; } = new();
 }

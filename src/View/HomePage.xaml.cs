@@ -16,6 +16,10 @@ public partial class HomePage : ContentPage
 	protected override async void OnAppearing()
 	{
 		base.OnAppearing();
-		await _viewModel.OnAppearing();
+		try
+		{
+			await _viewModel.OnAppearing();
+		}
+		catch { }
 	}
 }

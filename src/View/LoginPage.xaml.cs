@@ -16,6 +16,10 @@ public partial class LoginPage : ContentPage
 	protected override async void OnAppearing()
 	{
 		base.OnAppearing();
-		await _viewModel.OnAppearAsync();
+		try
+		{
+			await _viewModel.OnAppearAsync();
+		}
+		catch { }
 	}
 }

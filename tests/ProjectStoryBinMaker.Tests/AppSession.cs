@@ -74,7 +74,7 @@ public sealed class AppSession : IAsyncDisposable
     /// <summary>Logs the app in through its login page and waits for the user shell's home page.</summary>
     public async Task LogInAsync(string name, string password = "pw")
     {
-        await RegisterAsync(name, password);
+        if (State.FindUser(name) is null) await RegisterAsync(name, password);
         await GoToAsync("//Auth/Login");
         var login = await PageViewModel<ProjectStoryBinMaker.ViewModel.LoginPageViewModel>();
         login.Username = name;

@@ -13,6 +13,7 @@ namespace ProjectStoryBinMaker.Shells.ViewModels
 		private UserService _userService;
 
 		public ObservableProjectDto? OpenProject => _userService.ProjectCenter.OpenProject;
+		public ObservableUserInfoDto? CurrentUser => _userService.ProjectCenter.CurrentUser;
 
 		public ProjectShellViewModel(UserService UserSvc)
 		{

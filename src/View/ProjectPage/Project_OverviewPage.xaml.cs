@@ -16,6 +16,10 @@ public partial class Project_OverviewPage : ContentPage
 	protected override async void OnAppearing()
 	{
 		base.OnAppearing();
-		await _viewModel.OnAppearing();
+		try
+		{
+			await _viewModel.OnAppearing();
+		}
+		catch { }
 	}
 }

@@ -77,7 +77,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
             _UserSvc = usersvc;
             _AppDataSvc = DataSvc;
 
-            // Only Create messages for the open project whose parent folder equals
+            // Only StoryAssetAdded messages for the open project whose parent folder equals
             // CurrentDirectory are shown; other types and other folders are ignored, so renames or
             // deletes do not update the page here.
             WeakReferenceMessenger.Default.Register<AssetUpdateMessage>(this, (r, m) =>
@@ -286,7 +286,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
             try
             {
                 // The new collection is created in CurrentDirectory; it appears on the page
-                // through the AssetUpdateMessage Create handler, not from this call.
+                // through the AssetUpdateMessage StoryAssetAdded handler, not from this call.
                 await _ProjectCenter.AddStoryAsset(_ProjectCenter.OpenProject.ProjectID, new AssetCreationRequestDto()
                 {
                     AssetType = StoryAssetType.AssetCollection,
