@@ -1,6 +1,5 @@
 // Stand-in for the MAUI platform's services on a machine with no platform: the dispatcher,
 // Essentials and the image loader that Android and Windows provide in src/Platforms.
-using Microsoft.Maui.Graphics.Platform;
 using ProjectStoryBinMaker.Helpers.Interfaces;
 
 namespace HeadlessHost;
@@ -176,8 +175,27 @@ public class HostFilePicker(HeadlessPlatform platform) : IFilePicker
 public class BytesImageLoader : IScaledImageLoader
 {
     public async Task<Microsoft.Maui.Graphics.IImage> LoadAsync(string pathOrUrl, int boxW, int boxH, CancellationToken ct)
-        => PlatformImage.FromStream(new MemoryStream(await File.ReadAllBytesAsync(pathOrUrl, ct)));
+        => new BytesImage(await File.ReadAllBytesAsync(pathOrUrl, ct));
 
     public async Task<Stream> LoadThumbnailAsStreamAsync(string path, int boxW, int boxH, CancellationToken ct)
         => new MemoryStream(await File.ReadAllBytesAsync(path, ct));
+}
+
+/// <summary>
+/// An image that holds its file's bytes undecoded; its size is read from a PNG header (0 for other
+/// formats). Drawing hands it to the canvas as it is.
+/// </summary>
+public sealed class BytesImage(byte[] bytes) : Microsoft.Maui.Graphics.IImage
+{
+    private int HeaderInt(int offset) => bytes.Length >= 24 && bytes[1] == (byte)'P' ? System.Buffers.Binary.BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(offset)) : 0;
+    public float Width => HeaderInt(16);
+    public float Height => HeaderInt(20);
+    public void Draw(ICanvas canvas, RectF dirtyRect) => canvas.DrawImage(this, dirtyRect.X, dirtyRect.Y, dirtyRect.Width, dirtyRect.Height);
+    public Microsoft.Maui.Graphics.IImage Downsize(float maxWidthOrHeight, bool disposeOriginal = false) => this;
+    public Microsoft.Maui.Graphics.IImage Downsize(float maxWidth, float maxHeight, bool disposeOriginal = false) => this;
+    public Microsoft.Maui.Graphics.IImage Resize(float width, float height, ResizeMode resizeMode = ResizeMode.Fit, bool disposeOriginal = false) => this;
+    public void Save(Stream stream, ImageFormat format = ImageFormat.Png, float quality = 1) => stream.Write(bytes);
+    public Task SaveAsync(Stream stream, ImageFormat format = ImageFormat.Png, float quality = 1) => stream.WriteAsync(bytes).AsTask();
+    public Microsoft.Maui.Graphics.IImage ToPlatformImage() => this;
+    public void Dispose() { }
 }

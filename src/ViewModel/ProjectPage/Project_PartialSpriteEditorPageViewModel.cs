@@ -116,7 +116,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
     public async Task LoadAsync()
     {
         IsBusy = true;
-        var manifest = await JsonLayeredImageManifestLoader.LoadManifestAsync(Path.Join(manifestPath, @"\manifest.json"));
+        var manifest = await JsonLayeredImageManifestLoader.LoadManifestAsync(Path.Join(manifestPath, "manifest.json"));
         var LayerCountCounter = 0;
 
         _layeredDrawableContext.CanvasWidth = manifest.CanvasWidth;
