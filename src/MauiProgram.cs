@@ -1,3 +1,4 @@
+using ProjectStoryBinMaker.Helpers.Interfaces;
 using ProjectStoryBinMaker.Popups;
 using ProjectStoryBinMaker.Services;
 using ProjectStoryBinMaker.Shells.ViewModels;
@@ -61,6 +62,11 @@ public static class MauiProgram
         builder.Services.AddTransient<Project_GameClientPageViewModel>();
         builder.Services.AddTransient<Project_PartialSpriteEditorPage>();
         builder.Services.AddTransient<Project_PartialSpriteEditorPageViewModel>();
+#if ANDROID
+        builder.Services.AddSingleton<IScaledImageLoader, Platforms.Android.ScaledImageLoader>();
+#elif WINDOWS
+        builder.Services.AddSingleton<IScaledImageLoader, Platforms.Windows.ScaledImageLoader>();
+#endif
 
         return builder.Build();
     }
