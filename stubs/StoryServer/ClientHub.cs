@@ -3,7 +3,6 @@
 using F4P4SignalIRLib;
 using F4P4SignalIRLib.DTOs;
 using F4P4SignalIRLib.Models.DTO;
-using F4P4StoryLib.StoryLibExternal.Asset;
 using Microsoft.AspNetCore.SignalR;
 
 namespace StoryServer;
