@@ -52,7 +52,7 @@ public class AccountJobsTests
     {
         await using var session = await AppSession.StartAsync();
         var elsewhere = await session.OtherUserAsync("ann");
-        await elsewhere.ProjectCenter.CreateProject("Tales", "old stories");
+        await session.CreateProjectAsync(elsewhere);
 
         await session.LogInAsync("ann");
 
@@ -138,9 +138,7 @@ public class AccountJobsTests
     {
         await using var session = await AppSession.StartAsync();
         var creator = await session.OtherUserAsync("bob");
-        await creator.ProjectCenter.CreateProject("Tales", "old stories");
-        await session.Until(() => creator.ProjectCenter.CurrentProjects.Count == 1);
-        var projectId = creator.ProjectCenter.CurrentProjects[0].ProjectID;
+        var projectId = await session.CreateProjectAsync(creator);
         await session.LogInAsync("ann");
         await session.GoToAsync("//JoinProject");
         var join = await session.PageViewModel<JoinProjectPageViewModel>();

@@ -83,6 +83,15 @@ public sealed class AppSession : IAsyncDisposable
         await Until(() => Platform.Window.Page is UserShell && Shell.CurrentPage is ProjectStoryBinMaker.View.HomePage);
     }
 
+    /// <summary>Has the user create a project and waits for its JoinedProject push; returns its id.</summary>
+    public async Task<int> CreateProjectAsync(UserService user, string name = "Tales", string? description = null)
+    {
+        var known = user.ProjectCenter.CurrentProjects.Count;
+        await user.ProjectCenter.CreateProject(name, description);
+        await Until(() => user.ProjectCenter.CurrentProjects.Count == known + 1);
+        return user.ProjectCenter.CurrentProjects[known].ProjectID;
+    }
+
     /// <summary>Another user, logged in elsewhere with the app's own UserService, hub connected.</summary>
     public async Task<UserService> OtherUserAsync(string name)
     {

@@ -22,9 +22,7 @@ public class AssetExplorerTests
         var session = await AppSession.StartAsync();
         await session.LogInAsync("ann");
         var center = session.UserService.ProjectCenter;
-        await center.CreateProject("Tales", null);
-        await session.Until(() => center.CurrentProjects.Count == 1);
-        var projectId = center.CurrentProjects[0].ProjectID;
+        var projectId = await session.CreateProjectAsync(session.UserService);
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.Asset, LogicalAssetPath = "/zeta.txt" });
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.AssetCollection, LogicalAssetPath = "/alpha" });
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.Asset, LogicalAssetPath = "/alpha/inner.png" });

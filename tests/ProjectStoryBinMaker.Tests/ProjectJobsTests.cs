@@ -1,4 +1,6 @@
 using F4P4SignalIRLib;
+using ProjectStoryBinMaker.Model;
+using ProjectStoryBinMaker.Services;
 using ProjectStoryBinMaker.Shells.ViewModels;
 using ProjectStoryBinMaker.View.ProjectPage;
 using ProjectStoryBinMaker.ViewModel.Controls;
@@ -13,11 +15,19 @@ public class ProjectJobsTests
     {
         var session = await AppSession.StartAsync();
         await session.LogInAsync("ann");
-        await session.UserService.ProjectCenter.CreateProject("Tales", "old stories");
-        await session.Until(() => session.UserService.ProjectCenter.CurrentProjects.Count == 1);
+        await session.CreateProjectAsync(session.UserService, description: "old stories");
         await session.Resolve<ProjectsListViewModel>().OpenProject(session.UserService.ProjectCenter.CurrentProjects[0]);
         await session.Until(() => session.Shell.CurrentPage is Project_OverviewPage);
         return session;
+    }
+
+    /// <summary>bob asks to join the open project; returns him and the request the overview lists.</summary>
+    private static async Task<(UserService, ObservableMembershipRequestDto)> RequestFromBobAsync(AppSession session, Project_OverviewPageViewModel overview, ProjectRole role)
+    {
+        var bob = await session.OtherUserAsync("bob");
+        await bob.ProjectCenter.RequestToJoinProject(new() { ProjectID = overview.CurrentProject.ProjectID, RequestedRole = role });
+        await session.Until(() => overview.CurrentProject.MembershipRequests.Count == 1);
+        return (bob, overview.CurrentProject.MembershipRequests[0]);
     }
 
     [Fact]
@@ -42,10 +52,7 @@ public class ProjectJobsTests
     {
         await using var session = await OpenProjectAsync();
         var overview = await session.PageViewModel<Project_OverviewPageViewModel>();
-        var bob = await session.OtherUserAsync("bob");
-        await bob.ProjectCenter.RequestToJoinProject(new() { ProjectID = overview.CurrentProject.ProjectID, RequestedRole = ProjectRole.Artist });
-        await session.Until(() => overview.CurrentProject.MembershipRequests.Count == 1);
-        var request = overview.CurrentProject.MembershipRequests[0];
+        var (bob, request) = await RequestFromBobAsync(session, overview, ProjectRole.Artist);
 
         await overview.AcceptJoinRequestCommand.ExecuteAsync(request.RequestID);
 
@@ -66,10 +73,7 @@ public class ProjectJobsTests
     {
         await using var session = await OpenProjectAsync();
         var overview = await session.PageViewModel<Project_OverviewPageViewModel>();
-        var bob = await session.OtherUserAsync("bob");
-        await bob.ProjectCenter.RequestToJoinProject(new() { ProjectID = overview.CurrentProject.ProjectID, RequestedRole = ProjectRole.Writer });
-        await session.Until(() => overview.CurrentProject.MembershipRequests.Count == 1);
-        var request = overview.CurrentProject.MembershipRequests[0];
+        var (bob, request) = await RequestFromBobAsync(session, overview, ProjectRole.Writer);
 
         session.Platform.PromptAnswer = null;
         await overview.RejectJoinRequestCommand.ExecuteAsync(request.RequestID);

@@ -20,8 +20,7 @@ public class ScreensTests
         await using var session = await AppSession.StartAsync();
         await session.LogInAsync("ann");
         var center = session.UserService.ProjectCenter;
-        await center.CreateProject("Tales", null);
-        await session.Until(() => center.CurrentProjects.Count == 1);
+        await session.CreateProjectAsync(session.UserService);
         await session.Resolve<ProjectsListViewModel>().OpenProject(center.CurrentProjects[0]);
         var page = session.Resolve<Project_GameClientPage>();
         var viewModel = (Project_GameClientPageViewModel)page.BindingContext;

@@ -28,11 +28,10 @@ public class ServerRulesTests
     {
         await using var session = await AppSession.StartAsync();
         var ann = await session.OtherUserAsync("ann");
-        await ann.ProjectCenter.CreateProject("Tales", null);
-        await session.Until(() => ann.ProjectCenter.CurrentProjects.Count == 1);
+        var projectId = await session.CreateProjectAsync(ann);
 
         await Assert.ThrowsAsync<HubException>(() => ann.ProjectCenter.RequestToJoinProject(new() { ProjectID = 999 }));
-        await Assert.ThrowsAsync<HubException>(() => ann.ProjectCenter.RequestToJoinProject(new() { ProjectID = ann.ProjectCenter.CurrentProjects[0].ProjectID }));
+        await Assert.ThrowsAsync<HubException>(() => ann.ProjectCenter.RequestToJoinProject(new() { ProjectID = projectId }));
         Assert.Empty(session.State.Requests);
     }
 
@@ -42,9 +41,7 @@ public class ServerRulesTests
         await using var session = await AppSession.StartAsync();
         var ann = await session.OtherUserAsync("ann");
         var bob = await session.OtherUserAsync("bob");
-        await ann.ProjectCenter.CreateProject("Tales", null);
-        await session.Until(() => ann.ProjectCenter.CurrentProjects.Count == 1);
-        await bob.ProjectCenter.RequestToJoinProject(new() { ProjectID = ann.ProjectCenter.CurrentProjects[0].ProjectID, RequestedRole = ProjectRole.Viewer });
+        await bob.ProjectCenter.RequestToJoinProject(new() { ProjectID = await session.CreateProjectAsync(ann), RequestedRole = ProjectRole.Viewer });
         var requestId = session.State.Requests[0].RequestID;
 
         await Assert.ThrowsAsync<HubException>(() => bob.ProjectCenter.ApproveJoinRequest(requestId));
@@ -61,9 +58,7 @@ public class ServerRulesTests
         await using var session = await AppSession.StartAsync();
         var ann = await session.OtherUserAsync("ann");
         var bob = await session.OtherUserAsync("bob");
-        await ann.ProjectCenter.CreateProject("Tales", null);
-        await session.Until(() => ann.ProjectCenter.CurrentProjects.Count == 1);
-        var projectId = ann.ProjectCenter.CurrentProjects[0].ProjectID;
+        var projectId = await session.CreateProjectAsync(ann);
 
         await Assert.ThrowsAsync<HubException>(() => bob.ProjectCenter.GetAssetsInPath(projectId, "/"));
         await Assert.ThrowsAsync<HubException>(() => bob.ProjectCenter.AddStoryAsset(projectId, new() { LogicalAssetPath = "/x" }));
