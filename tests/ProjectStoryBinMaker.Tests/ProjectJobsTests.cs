@@ -100,7 +100,8 @@ public class ProjectJobsTests
 
         await session.Until(() => session.Alerted("No open projects found") && session.Shell.CurrentPage is Project_OverviewPage);
         // The overview's own appearing ran while the window still named the previous shell; it
-        // reports again on its next appearing.
+        // reports again on its next appearing. ProjectShell has no //Home route, so the navigation
+        // that follows the alert throws.
         var overview = (Project_OverviewPageViewModel)session.Shell.CurrentPage.BindingContext;
         await Assert.ThrowsAnyAsync<Exception>(overview.OnAppearing);
         Assert.True(session.Alerted("No project was selected"));
