@@ -123,7 +123,8 @@ public class AccountJobsTests
 
         var project = Assert.Single(session.State.Projects);
         Assert.Equal(("Tales", "No description."), (project.Name, project.Description));
-        Assert.Equal("Tales", Assert.Single(session.UserService.ProjectCenter.CurrentProjects).ProjectName);
+        await session.Until(() => session.UserService.ProjectCenter.CurrentProjects.Count == 1);
+        Assert.Equal("Tales", session.UserService.ProjectCenter.CurrentProjects[0].ProjectName);
         Assert.StartsWith("//Home", session.Route);
 
         await session.GoToAsync("//CreateProject");

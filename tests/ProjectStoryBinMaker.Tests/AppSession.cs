@@ -71,7 +71,7 @@ public sealed class AppSession : IAsyncDisposable
     public async Task RegisterAsync(string name, string password = "pw")
         => Assert.Equal(RegistrationResult.Success, await UserService.RegisterAsync(new UserRegistrationDto { Username = name, Password = password }));
 
-    /// <summary>Logs the app in through its login page and waits for the user shell's home page.</summary>
+    /// <summary>Logs the app in through its login page and waits for the home page's projects.</summary>
     public async Task LogInAsync(string name, string password = "pw")
     {
         if (State.FindUser(name) is null) await RegisterAsync(name, password);
@@ -80,7 +80,7 @@ public sealed class AppSession : IAsyncDisposable
         login.Username = name;
         login.Password = password;
         await login.SubmitInfoCommand.ExecuteAsync(null);
-        await Until(() => Platform.Window.Page is UserShell && Shell.CurrentPage is ProjectStoryBinMaker.View.HomePage);
+        await Until(() => Platform.Window.Page is UserShell && Shell.CurrentPage?.BindingContext is ProjectStoryBinMaker.ViewModel.HomePageViewModel { ContentVisible: true });
     }
 
     /// <summary>Has the user create a project and waits for its JoinedProject push; returns its id.</summary>

@@ -23,9 +23,15 @@ public class AssetExplorerTests
         await session.LogInAsync("ann");
         var center = session.UserService.ProjectCenter;
         var projectId = await session.CreateProjectAsync(session.UserService);
+        // The assets' pushes arrive before the page opens, so that none lands on its first load.
+        var pushes = 0;
+        var counter = new object();
+        WeakReferenceMessenger.Default.Register<AssetUpdateMessage>(counter, (_, _) => Interlocked.Increment(ref pushes));
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.Asset, LogicalAssetPath = "/zeta.txt" });
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.AssetCollection, LogicalAssetPath = "/alpha" });
         await center.AddStoryAsset(projectId, new() { AssetType = StoryAssetType.Asset, LogicalAssetPath = "/alpha/inner.png" });
+        await session.Until(() => pushes == 3);
+        WeakReferenceMessenger.Default.Unregister<AssetUpdateMessage>(counter);
         await session.Resolve<ProjectsListViewModel>().OpenProject(center.CurrentProjects[0]);
         Preferences.Set("ProjectAssetsRightPanelStatus", false);
         await session.GoToAsync("//AssetExplorer");
@@ -84,7 +90,7 @@ public class AssetExplorerTests
     }
 
     [Fact]
-    public async Task Search_shows_the_matches_under_the_current_folder()
+    public async Task Search_shows_the_matches_under_the_current_folder_and_a_newer_search_cancels_an_older_one()
     {
         var (session, explorer, _) = await OpenExplorerAsync();
         await using var _s = session;
@@ -93,6 +99,14 @@ public class AssetExplorerTests
         await explorer.PerformSearchCommand.ExecuteAsync(null);
 
         Assert.Equal(["inner.png"], Names(explorer));
+
+        // A newer search cancels the running one, which then adds none of its matches.
+        var older = explorer.PerformSearchCommand.ExecuteAsync(null);
+        explorer.SearchText = "zeta";
+        await explorer.PerformSearchCommand.ExecuteAsync(null);
+        await older;
+        Assert.DoesNotContain("inner.png", Names(explorer));
+        Assert.Contains("zeta.txt", Names(explorer));
     }
 
     [Fact]
