@@ -37,7 +37,7 @@ namespace ProjectStoryBinMaker.ViewModel
                 }
                 var dto = new UserRegistrationDto() { Username = Username, Password = Password };
                 var result = await userSvc.RegisterAsync(dto);
-                // Every result other than RegistrationSuccess gets the same generic message and
+                // Every result other than Success gets the same generic message and
                 // stays on this page.
                 if(result == RegistrationResult.Success)
                 {

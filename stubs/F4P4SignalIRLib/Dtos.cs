@@ -63,8 +63,6 @@ namespace F4P4SignalIRLib.DTOs
 
     public class CreateReleaseRequestDto
     {
-        public string? DisplayName { get; set; }
-        public string? Version { get; set; }
     }
 
     public class AssetInformationDto

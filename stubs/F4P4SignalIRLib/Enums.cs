@@ -51,7 +51,6 @@ public enum LoginCredentials
 
 public enum FileTransferStatus
 {
-    Pending,
     InProgress,
     Completed,
     Failed,

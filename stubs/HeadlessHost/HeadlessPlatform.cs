@@ -49,8 +49,6 @@ public sealed class HeadlessPlatform
                 (_, _) => (page, alert) => { platform.Show($"{alert.Title}: {alert.Message}"); return Task.FromResult(true); });
             builder.Services.AddKeyedSingleton<Func<Page, PromptArguments, Task<string>>>("Microsoft.Maui.Controls.DisplayPrompt",
                 (_, _) => (page, prompt) => { platform.Show($"{prompt.Title}: {prompt.Message}"); return Task.FromResult(platform.PromptAnswer); });
-            builder.Services.AddKeyedSingleton<Func<Page, ActionSheetArguments, Task<string>>>("Microsoft.Maui.Controls.DisplayActionSheet",
-                (_, _) => (page, sheet) => { platform.Show($"{sheet.Title}: {string.Join(", ", sheet.Buttons)}"); return Task.FromResult(sheet.Cancel); });
         });
 
         // The app's own setting, before anything resolves UserService.

@@ -1,5 +1,6 @@
 // Story server stand-in: the hub methods of ISignalIRServer that the app's jobs call, and the pushes
-// they send to ISignalIRClient. Every project method refuses a caller who is not a member.
+// they send to ISignalIRClient. A join request is refused from a member; every other project method
+// refuses a caller who is not a member, and only the creator settles join requests.
 using F4P4SignalIRLib;
 using F4P4SignalIRLib.DTOs;
 using F4P4SignalIRLib.Models.DTO;

@@ -114,7 +114,7 @@ public static class StoryServerHost
                 var project = state.Projects.FirstOrDefault(p => p.Id == projectId);
                 if (project is null) return Results.NotFound();
                 var member = project.MemberOf(userId);
-                if (member is null) return Results.Forbid();
+                if (member is null) return Results.StatusCode(StatusCodes.Status403Forbidden);
                 try
                 {
                     asset = state.AddAsset(projectId, query["FileInformation.Path"].ToString(), type, query["FileInformation.ContentType"], content);
