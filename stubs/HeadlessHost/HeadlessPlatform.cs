@@ -18,7 +18,7 @@ public sealed class HeadlessPlatform
     public Window Window { get; private set; }
     public IMauiContext Context { get; private set; }
 
-    /// <summary>Every alert, prompt and action sheet shown, as "title: message".</summary>
+    /// <summary>Every alert and prompt shown, as "title: message".</summary>
     public List<string> Alerts { get; } = new();
     /// <summary>What the user types into the next prompts; null presses Cancel.</summary>
     public string? PromptAnswer { get; set; }

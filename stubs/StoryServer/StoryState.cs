@@ -44,7 +44,7 @@ public class StoryState
 {
     public object Lock { get; } = new();
     public TimeSpan AccessTokenLifetime { get; set; } = TimeSpan.FromHours(1);
-    public TimeSpan RefreshTokenLifetime { get; set; } = TimeSpan.FromDays(30);
+    public TimeSpan RefreshTokenLifetime { get; } = TimeSpan.FromDays(30);
 
     public List<User> Users { get; } = new();
     public Dictionary<string, (int UserId, DateTime Expiration)> AccessTokens { get; } = new();
