@@ -343,9 +343,13 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
     
     public async Task ProjectRoleUpdated(string? projectName, int projectID, ProjectRole oldRole, ProjectRole newRole)
     {
+        // The cached project takes the new role, and the message names the project.
+        ObsProjectsDictionary.TryGetValue(projectID, out var project);
+        if (project is not null) project.MyRole = newRole;
         ProjectsUpdateMessage pMessage = new ProjectsUpdateMessage()
         {
             MessageType = ProjectsUpdateMessageType.ProjectRoleUpdated,
+            Project = project?.Dto ?? new ProjectDto { ProjectId = projectID, ProjectName = projectName },
             oldRole = oldRole,
             updatedRole = newRole,
         };
@@ -381,9 +385,13 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
 
     public async Task RemovedFromProject(string? projectName, int projectID, string? removerUsername, string? reason, bool isProjectDeleted)
     {
+        // The project leaves the cache and the list, and the message names the project.
+        ObsProjectsDictionary.TryRemove(projectID, out var removedProject);
+        if (removedProject is not null) CurrentProjects.Remove(removedProject);
         ProjectsUpdateMessage pMessage = new ProjectsUpdateMessage()
         {
             MessageType = ProjectsUpdateMessageType.RemovedFromProject,
+            Project = removedProject?.Dto ?? new ProjectDto { ProjectId = projectID, ProjectName = projectName },
             Reason = reason,
             removedBy = removerUsername,
             isProjectDeleted = isProjectDeleted,

@@ -63,6 +63,7 @@ public class UserService
         CurrentAccessToken = string.Empty;
         CurrentRefreshToken = string.Empty;
         Username = string.Empty;
+        HttpClient.DefaultRequestHeaders.Authorization = null;
         await Client.DisconnectHubsAsync();
         ProjectCenter.Recycle();
         appDataService.ClearSecureString(Model.SecureStorageItem.Username);
@@ -87,9 +88,8 @@ public class UserService
 
     public async Task<bool> StartSignalHubsAsync()
     {
-        // Returns false when already connected, so callers cannot tell that case apart from a
-        // failed start.
-        if (Client._clientHubConnection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected) return false;
+        // Already connected counts as started.
+        if (Client._clientHubConnection.State == Microsoft.AspNetCore.SignalR.Client.HubConnectionState.Connected) return true;
         await Client.ConnectHubsAsync();
         return true;
     }

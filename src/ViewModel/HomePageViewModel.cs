@@ -42,9 +42,9 @@ namespace ProjectStoryBinMaker.ViewModel
                 }
                 ContentVisible = true;
             }
-            catch(Exception)
+            catch(Exception ex)
             {
-
+                await Shell.Current.DisplayAlert("Error", ex.Message, "Ok");
             }
             finally
             {

@@ -68,7 +68,16 @@ namespace ProjectStoryBinMaker.ViewModel
                 RequestedRole=this.RequestRole
             };
             //send
-            await _userService.ProjectCenter.RequestToJoinProject(dto);
+            try
+            {
+                await _userService.ProjectCenter.RequestToJoinProject(dto);
+            }
+            catch (Exception ex)
+            {
+                IsBusy = false;
+                await Shell.Current.DisplayAlert("Error", ex.Message, "ok");
+                return;
+            }
             // Reached only when the join request call returns without throwing.
             IsBusy = false;
             await Shell.Current.DisplayAlert("Success", "Join request sent. wait patiently until the project managers accept it.", "ok");

@@ -91,8 +91,9 @@ public partial class StartupScreenViewModel : BaseViewModel
                 DisplayText += "could not start user session.\n";
             }
         }
-        catch (Exception)
+        catch (Exception ex)
         {
+            DisplayText += $"{ex.Message}\n";
         }
         finally
         {

@@ -69,6 +69,12 @@ public class AccountJobsTests
         Assert.Equal("//CreateProject/CreateProjectPage", session.Route);
         await home.JoinProjectCommand.ExecuteAsync(null);
         Assert.Equal("//JoinProject/JoinProjectPage", session.Route);
+
+        // With the connection gone, loading the projects fails and says so.
+        session.UserService.ProjectCenter.CurrentProjects.Clear();
+        await session.UserService.StopSession();
+        await home.OnAppearing();
+        Assert.True(session.Alerted("Error: "));
     }
 
     [Fact]
@@ -150,6 +156,11 @@ public class AccountJobsTests
         await join.SendJoinRequestCommand.ExecuteAsync(null);
         Assert.True(session.Alerted("Invalid input"));
         Assert.Empty(session.State.Requests);
+
+        join.ProjectID = projectId + 1;
+        await join.SendJoinRequestCommand.ExecuteAsync(null);
+        Assert.True(session.Alerted("No such project."));
+        Assert.False(join.IsBusy);
 
         (join.ProjectID, join.RequestDescription, join.RequestRole) = (projectId, "let me write", ProjectRole.Writer);
         await join.SendJoinRequestCommand.ExecuteAsync(null);

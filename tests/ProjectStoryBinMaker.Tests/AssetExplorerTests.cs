@@ -79,6 +79,9 @@ public class AssetExplorerTests
         Assert.Equal(("maps", StoryAssetType.AssetCollection), (explorer.CurrentAssetsPage[0].AssetName, explorer.CurrentAssetsPage[0].AssetType));
         Assert.Contains(session.State.Assets, a => a.Info.LogicalPath == "/maps");
 
+        await explorer.CreateDesiredAssetBtnCommand.ExecuteAsync(null);
+        Assert.True(session.Alerted("The path /maps is not free."));
+
         foreach (var (project, path) in new[] { (projectId + 1, "/other"), (projectId, "/alpha/deep") })
             WeakReferenceMessenger.Default.Send(new AssetUpdateMessage
             {
@@ -105,8 +108,7 @@ public class AssetExplorerTests
         explorer.SearchText = "zeta";
         await explorer.PerformSearchCommand.ExecuteAsync(null);
         await older;
-        Assert.DoesNotContain("inner.png", Names(explorer));
-        Assert.Contains("zeta.txt", Names(explorer));
+        Assert.Equal(["zeta.txt"], Names(explorer));
     }
 
     [Fact]

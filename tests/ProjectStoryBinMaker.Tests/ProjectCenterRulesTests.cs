@@ -1,7 +1,9 @@
 using F4P4SignalIRLib;
 using F4P4SignalIRLib.DTOs;
 using F4P4SignalIRLib.Models.DTO;
+using CommunityToolkit.Mvvm.Messaging;
 using ProjectStoryBinMaker.Model;
+using ProjectStoryBinMaker.Model.WRMessages;
 using ProjectStoryBinMaker.Services;
 
 namespace ProjectStoryBinMaker.Tests;
@@ -52,6 +54,25 @@ public class ProjectCenterRulesTests
 
         var release = Assert.Single(center.CurrentProjects[0].Releases);
         Assert.Equal(("1.1", "First"), (release.Version, release.DisplayName));
+    }
+
+    [Fact]
+    public async Task A_role_change_and_a_removal_update_the_cached_project_and_name_it()
+    {
+        var center = new ProjectCenter();
+        await center.JoinedProject(Project());
+        var sent = new List<ProjectsUpdateMessage>();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<ProjectsUpdateMessage>(recipient, (_, m) => sent.Add(m));
+
+        await center.ProjectRoleUpdated("Tales", 7, ProjectRole.Writer, ProjectRole.Artist);
+        await center.RemovedFromProject("Tales", 7, "bob", "gone", false);
+        WeakReferenceMessenger.Default.Unregister<ProjectsUpdateMessage>(recipient);
+
+        Assert.Equal(ProjectRole.Artist, sent[0].Project.MyRole);
+        Assert.Equal([7, 7], sent.Select(m => m.Project.ProjectId));
+        Assert.Empty(center.CurrentProjects);
+        Assert.Empty(center.ObsProjectsDictionary);
     }
 
     [Fact]

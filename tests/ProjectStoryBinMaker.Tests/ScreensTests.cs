@@ -110,6 +110,15 @@ public class ScreensTests
 
         group.LayerVisible = false;
         await session.Until(() => Drawn(editor).Count == 1);
+
+        // Hidden again while its image loads, the layer is not drawn when the load ends.
+        var root = editor.LayerCollectionItems[4];
+        root.LayerVisible = false;
+        root.LayerVisible = true;
+        root.LayerVisible = false;
+        group.LayerVisible = true;
+        await session.Until(() => Drawn(editor).Count == 2);
+        Assert.Equal([1f, 2f], Drawn(editor));
     }
 
     [Fact]
@@ -123,10 +132,13 @@ public class ScreensTests
         Assert.Equal(["Group", "A", "Sub", "C", "B", "Root"], Rows(editor));
         Assert.Equal(2, editor.LayerCollectionItems[3].Depth);
 
+        editor.LayerCollectionItems[1].LayerVisible = true;
+
         group.IsExpanded = false;
         Assert.Equal(["Group", "Root"], Rows(editor));
         group.IsExpanded = true;
         Assert.Equal(["Group", "A", "Sub", "C", "B", "Root"], Rows(editor));
+        Assert.True(editor.LayerCollectionItems[1].LayerVisible);
         Assert.Equal(ImageLayerTreeviewItemType.Group, editor.LayerCollectionItems[2].Type);
     }
 

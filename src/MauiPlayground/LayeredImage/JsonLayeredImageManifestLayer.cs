@@ -25,7 +25,8 @@ public class JsonLayeredImageManifestLayer
     [JsonPropertyName("bounds")]
     public JsonLayeredImageManifestBounds Bounds { get; set; } = new();
 
-    [JsonPropertyName("visible")]
+    /// <summary>Whether the editor shows the layer; every layer starts hidden, as the editor lists it.</summary>
+    [JsonIgnore]
     public bool visible { get; set; }
 
     [JsonIgnore]

@@ -37,7 +37,7 @@ namespace ProjectStoryBinMaker.Shells.ViewModels
 			}
 			catch (Exception ex)
 			{
-
+				await Shell.Current.DisplayAlert("Error", ex.Message, "ok");
 			}
 			finally
 			{

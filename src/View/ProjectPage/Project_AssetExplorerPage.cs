@@ -87,9 +87,9 @@ public partial class Project_AssetExplorerPage : ContentPage
 			{
 				if (t.Exception != null)
 				{
-					await DisplayAlert("Error", t.Exception.Message, "ok");
+					await Dispatcher.DispatchAsync(() => DisplayAlert("Error", t.Exception.Message, "ok"));
 				}
-			});
+			}).Unwrap();
 
 		}
 		catch (Exception ex)

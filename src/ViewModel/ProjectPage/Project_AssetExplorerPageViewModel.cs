@@ -247,18 +247,22 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
                 return;
             }
 
+            // The folder and the files are taken now, so navigating or picking again while the
+            // files hash changes neither.
+            var uploadDirectory = CurrentDirectory;
+            var filesToUpload = PickedFiles.ToList();
             // The hashing and upload queue runs without being awaited, so the command finishes at
             // once and errors inside it are not reported here.
             Task.Run(async () =>
             {
                 // Each file is opened twice: once as the stream to hash and again in the callback
                 // as the upload body.
-                foreach (var pf in this.PickedFiles)
+                foreach (var pf in filesToUpload)
                     _UserSvc.StartHashCalculationJob(pf.FileName, "Hashing", await pf.File.OpenReadAsync(),
                         async (ResultHash) =>
                         {
-                            // The upload path is CurrentDirectory plus the file name at the time
-                            // the hash finishes, not when the file was picked.
+                            // The upload path is the folder open when the upload started plus the
+                            // file name.
                             var StartUrl = "/project/files/upload/stream";
 
                             // AssetId "-1" is sent with every upload and the type is always
@@ -267,7 +271,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
                             {
                                 ("ProjectId", $"{_ProjectCenter.OpenProject.ProjectID}"),
                                 ("AssetId", "-1"),
-                                ("FileInformation.Path", System.IO.Path.Join(CurrentDirectory, System.IO.Path.GetFileName(pf.FileName)).Replace("\\", "/") ?? ""),
+                                ("FileInformation.Path", System.IO.Path.Join(uploadDirectory, System.IO.Path.GetFileName(pf.FileName)).Replace("\\", "/") ?? ""),
                                 ("FileInformation.Hash", ResultHash ?? ""),
                                 ("FileInformation.AssetType", $"{StoryAssetType.Asset}"),
                                 ("FileInformation.ContentType", pf.File.ContentType ?? "")
@@ -293,8 +297,9 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
                     LogicalAssetPath = $"{System.IO.Path.Join(CurrentDirectory, NameOfAssetToCreateText).Replace('\\', '/')}",
                 });
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Shell.Current.DisplayAlert("Error", ex.Message, "OK");
             }
         }
 
@@ -304,13 +309,14 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
         [RelayCommand]
         private async Task OnPerformSearch()
         {
+            CancellationToken token = default;
             try
             {
-                // Cancelling the token of a search still running makes that search reload the
-                // folder instead of adding its results.
+                // Cancelling the token of a search still running makes that search stop without
+                // adding its results.
                 _searchCts?.Cancel();
                 _searchCts = new CancellationTokenSource();
-                var token = _searchCts.Token;
+                token = _searchCts.Token;
                 IsBusy = true;
 
                 // The page is cleared before results arrive; an empty SearchText is passed on as
@@ -332,9 +338,7 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
             }
             catch (OperationCanceledException)
             {
-                // A cancelled search reloads the full folder contents while the newer search may
-                // also be filling the page.
-                await LoadAsync();
+                // The newer search that cancelled this one fills the page.
                 return;
             }
             catch (HubException hubEx)
@@ -344,7 +348,8 @@ namespace ProjectStoryBinMaker.ViewModel.ProjectPage
             }
             finally
             {
-                IsBusy = false;
+                // A cancelled search leaves the busy flag to the newer one.
+                if (!token.IsCancellationRequested) IsBusy = false;
             }
         }
 

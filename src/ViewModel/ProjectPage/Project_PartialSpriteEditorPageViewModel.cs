@@ -82,7 +82,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
         if (File.Exists(imageKey))
         {
             using var linkedCTS = CancellationTokenSource.CreateLinkedTokenSource(ct);
-            var stream = await _imageLoader.LoadThumbnailAsStreamAsync(imageKey, 64, 64, linkedCTS.Token);
+            await using var stream = await _imageLoader.LoadThumbnailAsStreamAsync(imageKey, 64, 64, linkedCTS.Token);
             if (stream is MemoryStream ms)
             {
                 var data = ms.ToArray();
@@ -99,9 +99,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
                 _thumbCache.Set(imageKey, data, TimeSpan.FromMinutes(10));
                 await stream.DisposeAsync();
                 memoryStream.Seek(0, SeekOrigin.Begin);
-                // This ImageSource always hands out the same stream instance, unlike the
-                // cached-bytes branch.
-                return ImageSource.FromStream(() => memoryStream);
+                return ImageSource.FromStream(() => new MemoryStream(data));
             }
         }
 
@@ -243,9 +241,17 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
                     _imageLoadingCts[parentItemPath] = new CancellationTokenSource();
                     // The load is scaled to no more than the preview size. For example, an
                     // 1200x400 layer is requested at 800x400.
+                    var cachedImage = await _imageLoader.LoadAsync(Path.Join(manifestPath, loadlayer.FileName),Math.Min(PreviewImageWidth, loadlayer.Bounds.Width), Math.Min(PreviewImageHeight, loadlayer.Bounds.Height), _imageLoadingCts[parentItemPath].Token);
+                    // A toggle made while the image loaded may have hidden the layer or loaded it
+                    // already.
+                    if (!loadlayer.visible || !AreAllParentsVisible(parentItemPath) || LayerImages.ContainsKey(parentItemPath))
+                    {
+                        cachedImage?.Dispose();
+                        continue;
+                    }
                     LayerImages.Add(parentItemPath, new ImageLayer()
                     {
-                        CachedImage = await _imageLoader.LoadAsync(Path.Join(manifestPath, loadlayer.FileName),Math.Min(PreviewImageWidth, loadlayer.Bounds.Width), Math.Min(PreviewImageHeight, loadlayer.Bounds.Height), _imageLoadingCts[parentItemPath].Token),
+                        CachedImage = cachedImage,
                         LayerBounds = new ImageLayerBounds(loadlayer.Bounds.Left, loadlayer.Bounds.Top, loadlayer.Bounds.Width, loadlayer.Bounds.Height),
                         Visible = true,
                         OrderIndex = LayerManifestOrderIndexDictionary[parentItemPath]
@@ -257,10 +263,11 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
             if (collectionvisibleitemsmodified)
             {
                 // Insertion happens after all loads have finished, so the drawable sees every new
-                // layer at once, at its position in LayerImages.
-                foreach (var itempath in newvisibleitems)
+                // layer at once, at its position in LayerImages; layers that another toggle still
+                // loads are not drawn yet, so the position is capped at the drawn count.
+                foreach (var itempath in newvisibleitems.Where(LayerImages.ContainsKey))
                 {
-                    _layeredDrawableContext.InsertVisible(LayerImages.IndexOf(itempath), LayerImages[itempath]);
+                    _layeredDrawableContext.InsertVisible(Math.Min(LayerImages.IndexOf(itempath), _layeredDrawableContext.VisibleLayers.Count), LayerImages[itempath]);
                 }
                 InvalidatePreview();
             }
@@ -324,7 +331,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
                 var layer = LayerManifestDictionary[subitem];
                 
                 
-                var treeviewitem = new ImageLayerTreeviewItem(thumbnailLoader) { Depth = item.Depth + 1, DisplayName = layer.Name, Path = layer.Path, ParentPath = item.Path, ImageKey = layer.FileName, IsExpanded = layer.Expanded, LayerVisible = false };
+                var treeviewitem = new ImageLayerTreeviewItem(thumbnailLoader) { Depth = item.Depth + 1, DisplayName = layer.Name, Path = layer.Path, ParentPath = item.Path, ImageKey = layer.FileName, IsExpanded = layer.Expanded, LayerVisible = layer.visible };
                 treeviewitem.Type = layer.TypeAsEnum == ImageManifestItemType.Collection ? ImageLayerTreeviewItemType.Group : ImageLayerTreeviewItemType.Image;
 
                 treeviewitem.PropertyChanged += TreeViewItem_PropertyChanged;

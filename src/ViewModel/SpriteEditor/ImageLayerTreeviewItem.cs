@@ -43,6 +43,9 @@ namespace ProjectStoryBinMaker.ViewModel.SpriteEditor
 
 		ImageSource thumb;
 
+		// A new key drops the old thumbnail, so the next getter read loads the new one.
+		partial void OnImageKeyChanged(string value) => thumb = null;
+
 		/// <summary>
 		/// Creates a tree item that loads its thumbnail with the given loader
 		/// </summary>
@@ -101,11 +104,18 @@ namespace ProjectStoryBinMaker.ViewModel.SpriteEditor
 			// Cancels the token of any earlier load, and each load gets a fresh token source.
 			_cts?.Cancel();
 			_cts = new();
-			// Writes the field rather than the property, so the change event below is raised once,
-			// after the image arrives.
-			thumb = await thumbLoader(ImageKey, _cts.Token);
-			OnPropertyChanged(nameof(ThumbnailImageSource));
-			isImageLoading = false;
+			try
+			{
+				// Writes the field rather than the property, so the change event below is raised
+				// once, after the image arrives.
+				thumb = await thumbLoader(ImageKey, _cts.Token);
+				OnPropertyChanged(nameof(ThumbnailImageSource));
+			}
+			finally
+			{
+				// Cleared on failure too, so the next getter read tries again.
+				isImageLoading = false;
+			}
 		}
 
 		/// <summary>
