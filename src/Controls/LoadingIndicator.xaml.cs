@@ -18,6 +18,9 @@ public partial class LoadingIndicator : ContentView
         // OnShowingChanged.
         LoadingWorker = new System.Threading.Timer(
                 LoadingWorker_Elapsed, null, 0, Timeout.Infinite);
+        // Stopped while the view is off the page, and started again when it comes back showing.
+        Unloaded += (s, e) => LoadingWorker.Change(Timeout.Infinite, Timeout.Infinite);
+        Loaded += (s, e) => { if (Showing) LoadingWorker.Change(0, 1450); };
     }
 
     private void LoadingWorker_Elapsed(object? state)

@@ -121,7 +121,7 @@ namespace ProjectStoryBinMaker.Platforms.Android
                     // released.
                     bounds.Dispose();
                 }
-            }, ct);
+            });
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace ProjectStoryBinMaker.Platforms.Android
                 {
                     bounds.Dispose();
                 }
-            }, ct);
+            });
 
         }
 
@@ -229,10 +229,9 @@ namespace ProjectStoryBinMaker.Platforms.Android
                     case global::Android.Media.Orientation.Rotate270: m.PostRotate(270); break;
                     case global::Android.Media.Orientation.FlipHorizontal: m.PreScale(-1, 1); break;
                     case global::Android.Media.Orientation.FlipVertical: m.PreScale(1, -1); break;
-                    // Rotate then mirror in pre-order, so the flip applies to the pixels before
-                    // rotation.
-                    case global::Android.Media.Orientation.Transpose: m.PostRotate(90); m.PreScale(-1, 1); break;
-                    case global::Android.Media.Orientation.Transverse: m.PostRotate(270); m.PreScale(-1, 1); break;
+                    // Rotate then mirror, so the flip applies to the rotated pixels.
+                    case global::Android.Media.Orientation.Transpose: m.PostRotate(90); m.PostScale(-1, 1); break;
+                    case global::Android.Media.Orientation.Transverse: m.PostRotate(270); m.PostScale(-1, 1); break;
                     default: return bmp;
                 }
 

@@ -28,15 +28,16 @@ namespace ProjectStoryBinMaker.Platforms.Android
             // A repeated start cancels the previous loop so only one session loop runs.
             _cts?.Cancel();
             _cts = new CancellationTokenSource();
+            var token = _cts.Token;
 
             // Start background session logic
             Task.Run(async () =>
             {
                 try
                 {
-                    // Reads the field at run time; a later restart replaces it, but the token
-                    // captured here belongs to this run.
-                    await StartSessionLoop(_cts.Token);
+                    // The token is taken before the task starts, so a later restart cancels this
+                    // run's loop.
+                    await StartSessionLoop(token);
                 }
                 catch (Exception ex)
                 {
@@ -59,7 +60,15 @@ namespace ProjectStoryBinMaker.Platforms.Android
 
             while (!token.IsCancellationRequested)
             {
-                await userService.StartSession();
+                try
+                {
+                    await userService.StartSession();
+                }
+                catch (Exception ex)
+                {
+                    // A failed start is tried again after the interval.
+                    Debug.WriteLine($"Session error: {ex}");
+                }
 
                 // Cancellation throws here and ends the loop; the caller logs it.
                 await Task.Delay(TimeSpan.FromMinutes(5), token); // retry interval
