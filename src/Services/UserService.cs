@@ -63,7 +63,6 @@ public class UserService
         CurrentAccessToken = string.Empty;
         CurrentRefreshToken = string.Empty;
         Username = string.Empty;
-        HttpClient.DefaultRequestHeaders.Authorization = null;
         await Client.DisconnectHubsAsync();
         ProjectCenter.Recycle();
         appDataService.ClearSecureString(Model.SecureStorageItem.Username);
