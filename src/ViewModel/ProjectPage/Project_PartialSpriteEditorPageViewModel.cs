@@ -97,8 +97,6 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
                 await stream.CopyToAsync(memoryStream, ct);
                 var data = memoryStream.ToArray();
                 _thumbCache.Set(imageKey, data, TimeSpan.FromMinutes(10));
-                await stream.DisposeAsync();
-                memoryStream.Seek(0, SeekOrigin.Begin);
                 return ImageSource.FromStream(() => new MemoryStream(data));
             }
         }
