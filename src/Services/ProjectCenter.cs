@@ -84,7 +84,12 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
             foreach (var x in List)
             {
                 ObservableProjectDto e = new ObservableProjectDto(x);
-                CurrentProjects.Add(e);
+                // A JoinedProject push handled while the list was loading has listed it already.
+                lock (CurrentProjects)
+                {
+                    if (CurrentProjects.Any(p => p.ProjectID == e.ProjectID)) continue;
+                    CurrentProjects.Add(e);
+                }
                 ObsProjectsDictionary[e.ProjectID] = e;
                 // The project instance is locked while its ProjectUsers and MembershipRequests are
                 // enumerated into the shared dictionaries.
@@ -293,9 +298,12 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
         };
         AddToOrUpdateDictionaries(project);
         // The list entry is the instance held in ObsProjectsDictionary, so later
-        // ReceiveProjectUpdates merges show up in CurrentProjects. This runs on every call, so a
-        // repeated JoinedProject for the same project adds it to the list again.
-        CurrentProjects.Add(ObsProjectsDictionary[project.ProjectId]);
+        // ReceiveProjectUpdates merges show up in CurrentProjects. A project already listed, e.g.
+        // by a LoadProjectsAsync that ran while this push was on its way, is not listed again.
+        lock (CurrentProjects)
+        {
+            if (!CurrentProjects.Any(p => p.ProjectID == project.ProjectId)) CurrentProjects.Add(ObsProjectsDictionary[project.ProjectId]);
+        }
 
         WeakReferenceMessenger.Default.Send(pMessage);
 
