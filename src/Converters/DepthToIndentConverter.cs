@@ -5,8 +5,8 @@ public class DepthToIndentConverter : IValueConverter
     /// <summary>
     /// Expects an int depth. Depth 3 gives 90.
     /// </summary>
-    public object Convert(object v, Type b, object __, global::System.Globalization.CultureInfo ___)
-        => (int)v * 30; // 30 px per level
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        => (int)value * 30; // 30 px per level
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotImplementedException();
 }
 
@@ -15,8 +15,8 @@ public class DepthToMarginConverter : IValueConverter
     /// <summary>
     /// Sets only the left inset, 16 per level, so depth 2 gives a left margin of 32.
     /// </summary>
-    public object Convert(object v, Type b, object __, global::System.Globalization.CultureInfo ___)
-        => new Thickness((int)v * 16, 0, 0, 0);
+    public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        => new Thickness((int)value * 16, 0, 0, 0);
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotImplementedException();
 }
 
@@ -26,7 +26,7 @@ public class BoolToChevronConverter : IValueConverter
     {
         // Anything other than boolean true, including null, shows the collapsed chevron.
         bool isExpanded = value is true;
-        return (string?)(isExpanded ? "icon_chevron_down.png" : "icon_chevron_right.png");
+        return isExpanded ? "icon_chevron_down.png" : "icon_chevron_right.png";
     }
 
     public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) => throw new NotImplementedException();

@@ -60,7 +60,7 @@ public class SmartAssetImage : Image
             // exists.
             if (MaxWidthOrHeight <= 0)
                 return;
-            MaxWidthOrHeight = (int)Math.Min(MaxWidthOrHeight, 1024);
+            MaxWidthOrHeight = Math.Min(MaxWidthOrHeight, 1024);
 
             // Sizes snap to powers of two between 16 and 1024, e.g. 300 gives 512 and 10 gives 16,
             // so few cache variants exist.
@@ -74,9 +74,8 @@ public class SmartAssetImage : Image
             await Task.Delay(30, ThumbFetchCTS.Token);
             var token = ThumbFetchCTS.Token;
 
-            var newPower = cachePower;
-            int width = newPower;
-            int height = newPower;
+            int width = cachePower;
+            int height = cachePower;
 
             string cacheFileName = $"{vm.Uri}{_UserSvc.ProjectCenter.CurrentUser.UserId}{cachePower}x{cachePower}_Thumb.webp";
 

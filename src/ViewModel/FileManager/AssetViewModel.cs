@@ -35,7 +35,7 @@ namespace ProjectStoryBinMaker.ViewModel.FileManager
 		{
 			// Null thumbnail and content type from the DTO fall back to the placeholder image and
 			// "Unknown".
-			var response = new AssetViewModel
+			return new AssetViewModel
 			{
 				Uri = dto.Uri,
 				AssetId = dto.AssetId,
@@ -45,7 +45,6 @@ namespace ProjectStoryBinMaker.ViewModel.FileManager
 				ContentType = dto.ContentType ?? "Unknown",
 				ProjectId = dto.ProjectId,
 			};
-			return response;
 		}
 
     }
