@@ -78,10 +78,10 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
         // does not fetch or duplicate projects. Recycle empties the list and allows a reload.
         if (CurrentProjects.Count == 0)
         {
-            var List = await GetAllProjects();
+            var projects = await GetAllProjects();
             
             
-            foreach (var x in List)
+            foreach (var x in projects)
             {
                 ObservableProjectDto e = new ObservableProjectDto(x);
                 // A JoinedProject push handled while the list was loading has listed it already.
@@ -165,19 +165,19 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
     /// Same merge rule for user profiles: only non-null fields overwrite, and a new id creates an
     /// entry.
     /// </summary>
-    public void AddToOrUpdateDictionaries(UserInfoDto ObsUser)
+    public void AddToOrUpdateDictionaries(UserInfoDto user)
     {
         ObservableUserInfoDto currentUser;
-        ObsAllUserInfosDictionary.TryGetValue(ObsUser.userId, out currentUser);
+        ObsAllUserInfosDictionary.TryGetValue(user.userId, out currentUser);
         if (currentUser is not null)
         {
-            if (ObsUser.profilePictureUrl is not null) currentUser.ProfilePictureUrl = ObsUser.profilePictureUrl;
-            if (ObsUser.username is not null) currentUser.Username = ObsUser.username;
-            if (ObsUser.bio is not null) currentUser.Bio = ObsUser.bio;
+            if (user.profilePictureUrl is not null) currentUser.ProfilePictureUrl = user.profilePictureUrl;
+            if (user.username is not null) currentUser.Username = user.username;
+            if (user.bio is not null) currentUser.Bio = user.bio;
         }
         else
         {
-            ObsAllUserInfosDictionary[ObsUser.userId] = new ObservableUserInfoDto(ObsUser);
+            ObsAllUserInfosDictionary[user.userId] = new ObservableUserInfoDto(user);
         }
     }
 
@@ -186,92 +186,92 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
     /// Description and StatusMessage change only when sent. The requester's profile is merged
     /// afterwards.
     /// </summary>
-    public void AddToOrUpdateDictionaries(MembershipRequestDto ObsMemReq)
+    public void AddToOrUpdateDictionaries(MembershipRequestDto request)
     {
         ObservableMembershipRequestDto currentRequest;
-        ObsAllMembershipRequestsDictionary.TryGetValue(ObsMemReq.RequestID, out currentRequest);
+        ObsAllMembershipRequestsDictionary.TryGetValue(request.RequestID, out currentRequest);
         if (currentRequest is not null)
         {
-            if (ObsMemReq.RequestDescription is not null)
+            if (request.RequestDescription is not null)
             {
-                currentRequest.RequestDescription = ObsMemReq.RequestDescription;
+                currentRequest.RequestDescription = request.RequestDescription;
             }
 
-            currentRequest.Status = ObsMemReq.Status;
+            currentRequest.Status = request.Status;
 
-            if (ObsMemReq.StatusMessage is not null)
+            if (request.StatusMessage is not null)
             {
-                currentRequest.StatusMessage = ObsMemReq.StatusMessage;
+                currentRequest.StatusMessage = request.StatusMessage;
             }
 
-            currentRequest.RequestedRole = ObsMemReq.RequestedRole;
+            currentRequest.RequestedRole = request.RequestedRole;
             
         }
         else
         {
-            ObsAllMembershipRequestsDictionary[ObsMemReq.RequestID] = new ObservableMembershipRequestDto(ObsMemReq);
+            ObsAllMembershipRequestsDictionary[request.RequestID] = new ObservableMembershipRequestDto(request);
         }
 
-        AddToOrUpdateDictionaries(ObsMemReq.RequesterUser);
+        AddToOrUpdateDictionaries(request.RequesterUser);
     }
 
     /// <summary>
     /// Role and JoinedDate are overwritten on every call. The nested user is then merged into the
-    /// user cache, so ObsProjUser.user must not be null.
+    /// user cache, so projectUser.user must not be null.
     /// </summary>
-    public void AddToOrUpdateDictionaries(ProjectUserDto ObsProjUser)
+    public void AddToOrUpdateDictionaries(ProjectUserDto projectUser)
     {
         ObservableProjectUserDto currentProjUser;
-        ObsProjectUsersDictionary.TryGetValue(ObsProjUser.user.userId, out currentProjUser);
+        ObsProjectUsersDictionary.TryGetValue(projectUser.user.userId, out currentProjUser);
         if (currentProjUser is not null)
         {
-            currentProjUser.Role = ObsProjUser.role;
-            currentProjUser.JoinedDate = ObsProjUser.joinedDate;
+            currentProjUser.Role = projectUser.role;
+            currentProjUser.JoinedDate = projectUser.joinedDate;
         }
         else
         {
-            ObsProjectUsersDictionary[ObsProjUser.user.userId] = new ObservableProjectUserDto(ObsProjUser);
+            ObsProjectUsersDictionary[projectUser.user.userId] = new ObservableProjectUserDto(projectUser);
         }
-        AddToOrUpdateDictionaries(ObsProjUser.user);
+        AddToOrUpdateDictionaries(projectUser.user);
     }
 
     /// <summary>
     /// Merges a project and then cascades into its requests and members. A MembersCount below zero
     /// is treated as "not sent" and leaves the cached count. MyRole is always overwritten.
     /// </summary>
-    public void AddToOrUpdateDictionaries(ProjectDto obsProj)
+    public void AddToOrUpdateDictionaries(ProjectDto project)
     {
         ObservableProjectDto currentProj;
-        ObsProjectsDictionary.TryGetValue(obsProj.ProjectId, out currentProj);
+        ObsProjectsDictionary.TryGetValue(project.ProjectId, out currentProj);
         if (currentProj is not null)
         {
-            if (obsProj.Description is not null) currentProj.Description = obsProj.Description;
-            if (obsProj.ProjectName is not null) currentProj.ProjectName = obsProj.ProjectName;
-            if (obsProj.MembersCount >= 0) currentProj.MembersCount = obsProj.MembersCount;
-            currentProj.MyRole = obsProj.MyRole;
+            if (project.Description is not null) currentProj.Description = project.Description;
+            if (project.ProjectName is not null) currentProj.ProjectName = project.ProjectName;
+            if (project.MembersCount >= 0) currentProj.MembersCount = project.MembersCount;
+            currentProj.MyRole = project.MyRole;
         }
         else
         {
             // A new project is stored in the dictionary only. Callers that need it in
             // CurrentProjects add it themselves, as JoinedProject does.
-            ObsProjectsDictionary[obsProj.ProjectId] = new ObservableProjectDto(obsProj);
+            ObsProjectsDictionary[project.ProjectId] = new ObservableProjectDto(project);
         }
 
         // Null nested lists are skipped, so a partial update that omits requests or members leaves
         // those caches untouched.
-        if (obsProj.MembershipRequests is not null)
+        if (project.MembershipRequests is not null)
         {
-            foreach (MembershipRequestDto ObsMemReq in obsProj.MembershipRequests)
+            foreach (MembershipRequestDto request in project.MembershipRequests)
             {
-                AddToOrUpdateDictionaries(ObsMemReq);
+                AddToOrUpdateDictionaries(request);
             }
         }
 
-        if (obsProj.ProjectUsers is not null)
+        if (project.ProjectUsers is not null)
         {
-            foreach (ProjectUserDto ObsProjUser in obsProj.ProjectUsers)
+            foreach (ProjectUserDto projectUser in project.ProjectUsers)
             {
-                AddToOrUpdateDictionaries(ObsProjUser);
+                AddToOrUpdateDictionaries(projectUser);
             }
         }
     }

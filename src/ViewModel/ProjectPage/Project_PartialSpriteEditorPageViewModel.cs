@@ -49,7 +49,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
     ThumbCache _thumbCache;
     IScaledImageLoader _imageLoader;
 
-    string manifestPath = @"C:\Users\user\Desktop\LayeredExport";
+    string manifestFolder = @"C:\Users\user\Desktop\LayeredExport";
     public Action InvalidatePreview { get; set; } = () => { };
 
     private Dictionary<string, CancellationTokenSource> _imageLoadingCts = new Dictionary<string, CancellationTokenSource>();
@@ -71,7 +71,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
 
         byte[] imagebytes;
 
-        imageKey = Path.Join(manifestPath, imageKey);
+        imageKey = Path.Join(manifestFolder, imageKey);
 
         if (_thumbCache.TryGet(imageKey, out imagebytes))
         {
@@ -112,7 +112,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
     public async Task LoadAsync()
     {
         IsBusy = true;
-        var manifest = await JsonLayeredImageManifestLoader.LoadManifestAsync(Path.Join(manifestPath, "manifest.json"));
+        var manifest = await JsonLayeredImageManifestLoader.LoadManifestAsync(Path.Join(manifestFolder, "manifest.json"));
         var LayerCountCounter = 0;
 
         _layeredDrawableContext.CanvasWidth = manifest.CanvasWidth;
@@ -178,7 +178,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
         switch (e.PropertyName)
         {
             case nameof(ImageLayerTreeviewItem.LayerVisible):
-                ToggleVisiblity(sender as ImageLayerTreeviewItem);
+                ToggleVisibility(sender as ImageLayerTreeviewItem);
                 break;
             case nameof(ImageLayerTreeviewItem.IsExpanded):
                 ToggleExpand(sender as ImageLayerTreeviewItem);
@@ -207,7 +207,7 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
     /// Nothing is loaded or freed while a hidden ancestor exists. async void means exceptions from
     /// the image loader are not observed by any caller.
     /// </summary>
-    private async void ToggleVisiblity(ImageLayerTreeviewItem item)
+    private async void ToggleVisibility(ImageLayerTreeviewItem item)
     {
         IsBusy = true;
         bool collectionvisibleitemsmodified = false;
@@ -216,46 +216,46 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
         {   
             var itemsToProcess = GetAllChildrenInsideCollection(item.Path).ToList();
             List<string> newvisibleitems = new List<string>();
-            foreach (var parentItemPath in itemsToProcess)
+            foreach (var layerPath in itemsToProcess)
             {
-                var loadlayer = LayerManifestDictionary[parentItemPath];
+                var loadlayer = LayerManifestDictionary[layerPath];
                 // A child is freed either when it is hidden itself or when the toggled item was
                 // just hidden.
                 if (!loadlayer.visible || !item.LayerVisible) // Free resources of items that have been hidden
                 {
-                    if (LayerImages.ContainsKey(parentItemPath))
+                    if (LayerImages.ContainsKey(layerPath))
                     {
-                        _layeredDrawableContext.RemoveVisible(LayerImages[parentItemPath]);
-                        LayerImages.Remove(parentItemPath, out ImageLayer layerresources);
+                        _layeredDrawableContext.RemoveVisible(LayerImages[layerPath]);
+                        LayerImages.Remove(layerPath, out ImageLayer layerresources);
                         layerresources?.CachedImage?.Dispose();
                         collectionvisibleitemsmodified = true;
                     }
 
                 }
-                else if (!LayerImages.ContainsKey(parentItemPath)) // Load items that are new to display
+                else if (!LayerImages.ContainsKey(layerPath)) // Load items that are new to display
                 {
                     // Any earlier token for this path is overwritten without being cancelled or
                     // disposed.
-                    _imageLoadingCts[parentItemPath] = new CancellationTokenSource();
+                    _imageLoadingCts[layerPath] = new CancellationTokenSource();
                     // The load is scaled to no more than the preview size. For example, an
                     // 1200x400 layer is requested at 800x400.
-                    var cachedImage = await _imageLoader.LoadAsync(Path.Join(manifestPath, loadlayer.FileName),Math.Min(PreviewImageWidth, loadlayer.Bounds.Width), Math.Min(PreviewImageHeight, loadlayer.Bounds.Height), _imageLoadingCts[parentItemPath].Token);
+                    var cachedImage = await _imageLoader.LoadAsync(Path.Join(manifestFolder, loadlayer.FileName),Math.Min(PreviewImageWidth, loadlayer.Bounds.Width), Math.Min(PreviewImageHeight, loadlayer.Bounds.Height), _imageLoadingCts[layerPath].Token);
                     // A toggle made while the image loaded may have hidden the layer or loaded it
                     // already.
-                    if (!loadlayer.visible || !AreAllParentsVisible(parentItemPath) || LayerImages.ContainsKey(parentItemPath))
+                    if (!loadlayer.visible || !AreAllParentsVisible(layerPath) || LayerImages.ContainsKey(layerPath))
                     {
                         cachedImage?.Dispose();
                         continue;
                     }
-                    LayerImages.Add(parentItemPath, new ImageLayer()
+                    LayerImages.Add(layerPath, new ImageLayer()
                     {
                         CachedImage = cachedImage,
                         LayerBounds = new ImageLayerBounds(loadlayer.Bounds.Left, loadlayer.Bounds.Top, loadlayer.Bounds.Width, loadlayer.Bounds.Height),
                         Visible = true,
-                        OrderIndex = LayerManifestOrderIndexDictionary[parentItemPath]
+                        OrderIndex = LayerManifestOrderIndexDictionary[layerPath]
                     });
                     collectionvisibleitemsmodified = true;
-                    newvisibleitems.Add(parentItemPath);
+                    newvisibleitems.Add(layerPath);
                 }
             }
             if (collectionvisibleitemsmodified)
