@@ -15,9 +15,9 @@ namespace ProjectStoryBinMaker.ViewModel
         [ObservableProperty]
         string projectDescription = string.Empty;
 
-        public CreateProjectPageViewModel(UserService US) 
+        public CreateProjectPageViewModel(UserService userSvc) 
         {
-            this.userService = US;
+            this.userService = userSvc;
         }
 
         [RelayCommand]

@@ -22,7 +22,7 @@ public partial class Project_AssetExplorerPage : ContentPage
 		vm.OnRightPanelStatusChangeRequested += Vm_OnRightPanelStatusChangeRequested;
 
 		
-		aclastWidth = AssetsCollectionView.Bounds.Width;
+		assetsCollectionViewLastWidth = AssetsCollectionView.Bounds.Width;
     }
 
     private void Vm_OnRightPanelStatusChangeRequested(object? sender, AssetExplorerRightSidePanelMode e)
@@ -99,7 +99,7 @@ public partial class Project_AssetExplorerPage : ContentPage
 	}
 	private int LastWidth;
     private Border[] RPTabs;
-    private double aclastWidth;
+    private double assetsCollectionViewLastWidth;
 
     protected override void OnSizeAllocated(double width, double height)
 	{
@@ -108,10 +108,10 @@ public partial class Project_AssetExplorerPage : ContentPage
 		{
 			// Height-only changes are skipped; a width of -1 (not yet laid out) still goes
 			// through.
-			if (aclastWidth == AssetsCollectionView.Bounds.Width && aclastWidth != -1)
+			if (assetsCollectionViewLastWidth == AssetsCollectionView.Bounds.Width && assetsCollectionViewLastWidth != -1)
 				return;
 
-			aclastWidth = AssetsCollectionView.Bounds.Width;
+			assetsCollectionViewLastWidth = AssetsCollectionView.Bounds.Width;
 
 			delay = 50;
 
@@ -129,7 +129,7 @@ public partial class Project_AssetExplorerPage : ContentPage
 		{
             base.OnSizeAllocated(width, height);
 
-			aclastWidth = AssetsCollectionView.Bounds.Width;
+			assetsCollectionViewLastWidth = AssetsCollectionView.Bounds.Width;
         }
 
     }

@@ -54,11 +54,11 @@ public partial class Project_PartialSpriteEditorPageViewModel : BaseViewModel
 
     private Dictionary<string, CancellationTokenSource> _imageLoadingCts = new Dictionary<string, CancellationTokenSource>();
 
-    public Project_PartialSpriteEditorPageViewModel(ThumbCache tcache,IScaledImageLoader imgldr)
+    public Project_PartialSpriteEditorPageViewModel(ThumbCache thumbCache, IScaledImageLoader imageLoader)
     {
         _layeredDrawableContext = new LayeredDrawableContext();
-        _thumbCache = tcache;
-        _imageLoader = imgldr;
+        _thumbCache = thumbCache;
+        _imageLoader = imageLoader;
         PreviewImageDrawable = new LayerCompositeDrawable(_layeredDrawableContext);
     }
 
