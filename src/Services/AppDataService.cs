@@ -72,8 +72,7 @@ namespace ProjectStoryBinMaker.Services
         /// </summary>
         public string GetCachedFilePath(string CacheKey)
         {
-            string path = Path.Join(ProgramCacheDirectory, CacheKey);
-            return path;
+            return Path.Join(ProgramCacheDirectory, CacheKey);
         }
 
         public Stream GetCachedStream(string CacheKey)

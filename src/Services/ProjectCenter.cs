@@ -118,8 +118,7 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
         // fetches it again.
         if (CurrentUser is null)
         {
-           UserInfoDto CurrentDto = await GetUserInfo();
-           CurrentUser = new ObservableUserInfoDto(CurrentDto);
+           CurrentUser = new ObservableUserInfoDto(await GetUserInfo());
         }
     }
 

@@ -82,8 +82,8 @@ public partial class StartupScreenViewModel : BaseViewModel
                 await _userService.ProjectCenter.LoadUserAsync();
                 // This replaces the first window's whole page with the user shell, whose view
                 // model comes from the service container.
-                var shell = App.Current.Services.GetRequiredService<UserShellViewModel>();
-                App.Current.Windows[0].Page = new UserShell(shell);
+                var shellViewModel = App.Current.Services.GetRequiredService<UserShellViewModel>();
+                App.Current.Windows[0].Page = new UserShell(shellViewModel);
             }
             else
             {
