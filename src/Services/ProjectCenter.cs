@@ -85,11 +85,7 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
             {
                 ObservableProjectDto e = new ObservableProjectDto(x);
                 // A JoinedProject push handled while the list was loading has listed it already.
-                lock (CurrentProjects)
-                {
-                    if (CurrentProjects.Any(p => p.ProjectID == e.ProjectID)) continue;
-                    CurrentProjects.Add(e);
-                }
+                if (!ListOnce(e)) continue;
                 ObsProjectsDictionary[e.ProjectID] = e;
                 // The project instance is locked while its ProjectUsers and MembershipRequests are
                 // enumerated into the shared dictionaries.
@@ -109,6 +105,20 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Adds the project to CurrentProjects unless a project with its id is listed; false when it
+    /// was. Locked, because the load and the hub's pushes run on different threads.
+    /// </summary>
+    private bool ListOnce(ObservableProjectDto project)
+    {
+        lock (CurrentProjects)
+        {
+            if (CurrentProjects.Any(p => p.ProjectID == project.ProjectID)) return false;
+            CurrentProjects.Add(project);
+            return true;
         }
     }
 
@@ -299,10 +309,7 @@ public partial class ProjectCenter : ISignalIRClient, ISignalIRServer
         // The list entry is the instance held in ObsProjectsDictionary, so later
         // ReceiveProjectUpdates merges show up in CurrentProjects. A project already listed, e.g.
         // by a LoadProjectsAsync that ran while this push was on its way, is not listed again.
-        lock (CurrentProjects)
-        {
-            if (!CurrentProjects.Any(p => p.ProjectID == project.ProjectId)) CurrentProjects.Add(ObsProjectsDictionary[project.ProjectId]);
-        }
+        ListOnce(ObsProjectsDictionary[project.ProjectId]);
 
         WeakReferenceMessenger.Default.Send(pMessage);
 
